@@ -593,8 +593,7 @@ namespace Brinonor
                     sw.Close();
                 }
             }
-            //文件已经创建的话，追加写入文件
-            else
+            //追加写入文件，新建的文件在表头之后写第一行
             {
                 if (data != null)
                 {
@@ -1037,7 +1036,7 @@ namespace Brinonor
         public static string StrRead(byte slaveAdd, ushort startAdd, ushort num)
         {
             ushort[] readUshort = master.ReadHoldingRegisters(slaveAdd, startAdd, num);
-            string rr = AsciiConvertstr2(readUshort, num);
+            string rr = AsciiConvertstr(readUshort, num);
             // Removes every space, including spaces that were part of the stored text, not only
             // padding.
             return rr.Replace(" ", "");
