@@ -44,18 +44,25 @@ namespace Brinonor.Device
             }
         }
 
+        /// <summary>
+        /// Answers one request after another until the client closes the connection.
+        /// </summary>
         private static void Answer(TcpClient client)
         {
             using (client)
             {
                 NetworkStream stream = client.GetStream();
+                BinaryReader reader = new BinaryReader(stream);
                 try
                 {
                     while (true)
                     {
-                        byte[] header = ReadExactly(stream, 7);
-                        byte[] pdu = ReadExactly(stream, (header[4] << 8 | header[5]) - 1);
-                        byte[] answer = Handle(pdu);
+                        byte[] header = reader.ReadBytes(7);
+                        if (header.Length < 7)
+                        {
+                            return;
+                        }
+                        byte[] answer = Handle(reader.ReadBytes((header[4] << 8 | header[5]) - 1));
                         header[4] = (byte)((answer.Length + 1) >> 8);
                         header[5] = (byte)(answer.Length + 1);
                         stream.Write(header, 0, 7);
@@ -104,22 +111,6 @@ namespace Brinonor.Device
                 }
                 return new byte[] { 16, pdu[1], pdu[2], pdu[3], pdu[4] };
             }
-        }
-
-        private static byte[] ReadExactly(NetworkStream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            int offset = 0;
-            while (offset < count)
-            {
-                int read = stream.Read(buffer, offset, count - offset);
-                if (read == 0)
-                {
-                    throw new IOException("连接已断开");
-                }
-                offset += read;
-            }
-            return buffer;
         }
     }
 }
