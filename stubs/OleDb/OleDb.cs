@@ -12,6 +12,7 @@ using NPOI.SS.UserModel;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -197,24 +198,18 @@ namespace System.Data.OleDb
             // the list of values it returns.
             string where = Regex.Replace(m.Groups["w"].Value, @"\(\s*select\s+top\s+(?<n>\d+)\s+(?<c>\S+)\s+from\s+\[[^\]]+\]\s*(order\s+by\s+(?<d>\S+)\s*)?\)", sub =>
             {
-                List<string> values = new List<string>();
-                foreach (DataRow row in table.Select("", sub.Groups["d"].Value))
-                {
-                    if (values.Count == int.Parse(sub.Groups["n"].Value))
-                    {
-                        break;
-                    }
-                    values.Add("'" + row[sub.Groups["c"].Value].ToString().Replace("'", "''") + "'");
-                }
-                return "(" + (values.Count == 0 ? "NULL" : string.Join(",", values)) + ")";
+                string[] values = table.Select("", sub.Groups["d"].Value).Take(int.Parse(sub.Groups["n"].Value))
+                    .Select(row => "'" + row[sub.Groups["c"].Value].ToString().Replace("'", "''") + "'").ToArray();
+                return "(" + (values.Length == 0 ? "NULL" : string.Join(",", values)) + ")";
             }, RegexOptions.IgnoreCase);
-            DataTable result = table.Clone();
-            foreach (DataRow row in table.Select(where))
+            IEnumerable<DataRow> rows = table.Select(where);
+            if (m.Groups["n"].Success)
             {
-                if (m.Groups["n"].Success && result.Rows.Count == int.Parse(m.Groups["n"].Value))
-                {
-                    break;
-                }
+                rows = rows.Take(int.Parse(m.Groups["n"].Value));
+            }
+            DataTable result = table.Clone();
+            foreach (DataRow row in rows)
+            {
                 result.ImportRow(row);
             }
             return result;
