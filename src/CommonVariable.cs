@@ -1021,8 +1021,14 @@ namespace Brinonor
             // 20 bytes of encoded text.
             ushort[] writerUshort = strConvertAscii(str, num);
 
-            master.WriteMultipleRegisters(slaveAdd, startAdd, writerUshort);//
-            strLock = false;
+            try
+            {
+                master.WriteMultipleRegisters(slaveAdd, startAdd, writerUshort);//
+            }
+            finally
+            {
+                strLock = false;
+            }
         }
         /// <summary>
         /// 对保持寄存器寄存器读取字符
@@ -1268,6 +1274,10 @@ namespace Brinonor
                 // Query errors return an empty table instead of throwing. An error while opening
                 // the connection happens before the try and does throw.
                 return Dt;
+            }
+            finally
+            {
+                conn.Dispose();
             }
         }
     }
