@@ -429,13 +429,10 @@ namespace Brinonor
         {
 
             currentTime = DateTime.Now;//接收当前时间
-            string control_recieveTextBox; int currentTime_year = currentTime.Year;
-            int currentTime_month = currentTime.Month;
-            int currentTime_day = currentTime.Day;
+            string control_recieveTextBox;
             int currentTime_hour = currentTime.Hour;
             int currentTime_minute = currentTime.Minute;
             int currentTime_second = currentTime.Second;
-            int currentTime_millisecond = currentTime.Millisecond;
 
             // Returns the time of day as HH:mm:ss and also overwrites the shared currentTime.
             control_recieveTextBox = currentTime_hour.ToString("00") + ":" + currentTime_minute.ToString("00") + ":" + currentTime_second.ToString("00");
@@ -624,10 +621,9 @@ namespace Brinonor
                         StreamWriter strr = new StreamWriter(fs);
 
                         StringBuilder sb = new StringBuilder();
-                        string[] stringJoin = new string[] { " " };
                         // Any ';' inside the fields becomes ',' once joined back, so "a;b" ends up
                         // as two CSV columns.
-                        stringJoin = a.Split(';');
+                        string[] stringJoin = a.Split(';');
                         for (var i = 0; i < stringJoin.Length; i++)
                         {
                             sb.Append(stringJoin[i]).Append(",");
@@ -696,8 +692,6 @@ namespace Brinonor
         /// </summary>
         public static void ProgramParametersArrayRead()
         {
-            string[] path = new string[] { };
-
             string a = Application.StartupPath + @"基本信息" + ".txt";
 
             if (File.Exists(Application.StartupPath + @"基本信息" + ".txt"))
@@ -718,11 +712,6 @@ namespace Brinonor
         public static void ProgramParametersArraySave()
         {
 
-            //存储数组用
-            string[] path = ProgramParametersNum.ToArray();
-
-            //流程存储路径
-            string path1 = Application.StartupPath + @"流程数据" + ".txt";
             //基本信息存储路径
             string path2 = Application.StartupPath + @"基本信息" + ".txt";
 
@@ -753,8 +742,6 @@ namespace Brinonor
         /// </summary>
         public static void PrintMessageArrayRead()
         {
-            System.String[] path = new String[] { };
-
             string a = Application.StartupPath + @"打印参数" + ".txt";
 
             if (File.Exists(Application.StartupPath + @"打印参数" + ".txt"))
@@ -806,9 +793,6 @@ namespace Brinonor
         /// </summary>
         public static void PrintMessageArraySave()
         {
-            //存储数组用
-            string[] path = ProgramParametersNum.ToArray();
-
             //方流程存储路径
             string path2 = Application.StartupPath + @"打印参数" + ".txt";
 
