@@ -158,10 +158,10 @@ namespace Brinonor
         public static string ProName;//
         public static long 开始时间;
         public static double 用时;
-        public static float 用户名序号 = float.Parse("0");// 
-        public static float 单位序号 = float.Parse("0");//
-        public static float 测试结果代码 = float.Parse("0");//
-        public static float 存盘序号 = float.Parse("0"); //
+        public static float 用户名序号 = 0;// 
+        public static float 单位序号 = 0;//
+        public static float 测试结果代码 = 0;//
+        public static float 存盘序号 = 0; //
         public static float 存盘压力 = 0;
         public static float 存盘泄漏值 = 0;
         public static float 容积充气时间 = 0;
@@ -650,7 +650,7 @@ namespace Brinonor
             int line = 0;
             using (StreamReader sr = File.OpenText(fileName))
             {
-                while ((string)sr.ReadLine() != null)
+                while (sr.ReadLine() != null)
                 {
                     line++;
                 }
