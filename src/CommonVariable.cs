@@ -416,8 +416,8 @@ namespace Brinonor
                         // Returns the zero-based position among data rows, with the header row not
                         // counted. With no matching row, dr is empty and dr[0] throws
                         // IndexOutOfRangeException.
-                        int ab = table.Rows.IndexOf(dr[0]);
-                        return ab;
+                        int rowIndex = table.Rows.IndexOf(dr[0]);
+                        return rowIndex;
 
                     }
                 }
@@ -429,14 +429,14 @@ namespace Brinonor
         {
 
             currentTime = DateTime.Now;//接收当前时间
-            string control_recieveTextBox;
+            string timeText;
             int currentTime_hour = currentTime.Hour;
             int currentTime_minute = currentTime.Minute;
             int currentTime_second = currentTime.Second;
 
             // Returns the time of day as HH:mm:ss and also overwrites the shared currentTime.
-            control_recieveTextBox = currentTime_hour.ToString("00") + ":" + currentTime_minute.ToString("00") + ":" + currentTime_second.ToString("00");
-            return control_recieveTextBox;
+            timeText = currentTime_hour.ToString("00") + ":" + currentTime_minute.ToString("00") + ":" + currentTime_second.ToString("00");
+            return timeText;
         }
         /// <summary>
         /// 文本框输入设置仅输入数字
@@ -561,9 +561,9 @@ namespace Brinonor
         public static void ChuangjianHistory(string[] data = null)
         {
             //文件名
-            string year = DateTime.Now.ToString("yyyy-MM-dd");
+            string date = DateTime.Now.ToString("yyyy-MM-dd");
             //排序用文件名
-            string path = Application.StartupPath + @"\历史记录/" + year + ".csv";
+            string path = Application.StartupPath + @"\历史记录/" + date + ".csv";
             if (!Directory.Exists(Application.StartupPath + @"\历史记录/"))
             {
                 Directory.CreateDirectory(Application.StartupPath + @"\历史记录/");
@@ -595,7 +595,7 @@ namespace Brinonor
                 if (data != null)
                 {
                     //计算行数，txt文档的第一行为表头，不计算
-                    int line = ReadFile(path);
+                    int line = CountLines(path);
                     FileStream fs = null;
 
                     if (!File.Exists(path))
@@ -645,7 +645,7 @@ namespace Brinonor
         /// <summary>
         /// Counts every line, header included; an empty file gives 0.
         /// </summary>
-        static int ReadFile(string fileName)
+        static int CountLines(string fileName)
         {
             int line = 0;
             using (StreamReader sr = File.OpenText(fileName))
