@@ -1253,7 +1253,7 @@ namespace Brinonor
                 return Dt;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Query errors return an empty table instead of throwing. An error while opening
                 // the connection happens before the try and does throw.
