@@ -596,16 +596,7 @@ namespace Brinonor
                 {
                     //计算行数，txt文档的第一行为表头，不计算
                     int line = CountLines(path);
-                    FileStream fs = null;
-
-                    if (!File.Exists(path))
-                    {
-                        fs = new FileStream(path, FileMode.CreateNew);
-                    }
-                    else
-                    {
-                        fs = new FileStream(path, FileMode.Append);
-                    }
+                    FileStream fs = new FileStream(path, FileMode.Append);
 
 
 
